@@ -192,7 +192,7 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 			// to load are skipped.
 			XmlDocument configEvents = VSAnalyzerHandler.ControlsAnalyzes;
 			XmlNamespaceManager ns = new XmlNamespaceManager(configEvents.NameTable);
-			ns.AddNamespace("ca", "http://schemas.valmenia.com/ViewStateAnalyzer/ControlsAnalyzes");
+			ns.AddNamespace("ca", VSAnalyzerHandler.ControlsAnalyzesNamespace);
 
 			XmlNodeList nl = configEvents.SelectNodes("/ca:controls/ca:control", ns);
 			foreach(XmlElement elem in nl) {

@@ -1,0 +1,22 @@
+<?xml version="1.0" encoding="utf-8"?>
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
+	<xsl:output method="html"/>
+	<xsl:param name="style"/>
+	<xsl:param name="path"/>
+	<xsl:template match="/data">
+		<html>
+			<head><title><xsl:value-of select="key"/></title><style><xsl:value-of select="$style"/></style></head>
+			<body>
+				<h1><xsl:value-of select="key"/></h1>
+				<p class="path"><xsl:value-of select="$path"/></p>
+				<p>Timeout: <xsl:value-of select="session/@timeout"/>, cookieless: <xsl:value-of select="session/@isCookieless"/></p>
+				<table>
+					<tr><th>Key</th><th>Value</th></tr>
+					<xsl:for-each select="session/item">
+						<tr><td><xsl:value-of select="@key"/></td><td><xsl:value-of select="@value"/></td></tr>
+					</xsl:for-each>
+				</table>
+			</body>
+		</html>
+	</xsl:template>
+</xsl:stylesheet>
