@@ -608,7 +608,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 				if (lastSearchNodes.Contains(node))
 					return null;
 
-				if (research.SearchType == SearchTypes.ByVsId && CompareString(control.Id, research))
+				if (research.SearchType == SearchTypes.ByID && CompareString(control.Id, research))
 				{
 					this.SelectStateNode(node);
 					return node;

@@ -511,6 +511,20 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         }
 
         /// <summary>
+        /// Riceve il browser dal sito e ne ascolta la navigazione
+        /// </summary>
+        /// <param name="pUnkSite"></param>
+        public override void SetSite(object pUnkSite)
+        {
+            base.SetSite(pUnkSite);
+            if (this.Explorer != null)
+            {
+                this.Explorer.BeforeNavigate2 += new SHDocVw.DWebBrowserEvents2_BeforeNavigate2EventHandler(Explorer_BeforeNavigate2);
+                this.Explorer.DocumentComplete += new SHDocVw.DWebBrowserEvents2_DocumentCompleteEventHandler(Explorer_DocumentComplete);
+            }
+        }
+
+        /// <summary>
         /// Documento completato
         /// </summary>
         /// <param name="pDisp"></param>
