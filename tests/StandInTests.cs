@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -8,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ExplorerHost;
 using Sylavel.ViewStateAnalyzer.VSAToolBand;
+using Sylavel.ViewStateAnalyzer.WebProfiler;
 using Xunit;
 
 namespace Sylavel.ViewStateAnalyzer.Tests {
@@ -19,7 +21,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		// Serves Page to every request and records each request's path and VSAID header.
+		// Serves Page to every request and records each request's path and its VSAID, CACHEKEY and CACHEISPUBLIC headers.
 		private static string Serve(ArrayList requests) {
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -32,7 +34,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				while (true) {
 					HttpListenerContext context = listener.GetContext();
 					lock (requests)
-						requests.Add(context.Request.Url.AbsolutePath + " " + context.Request.Headers["VSAID"]);
+						requests.Add(context.Request.Url.AbsolutePath + " " + context.Request.Headers["VSAID"] + " " + context.Request.Headers["CACHEKEY"] + " " + context.Request.Headers["CACHEISPUBLIC"]);
 					byte[] body = Encoding.UTF8.GetBytes(Page);
 					context.Response.OutputStream.Write(body, 0, body.Length);
 					context.Response.Close();
@@ -80,7 +82,31 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				DateTime end = DateTime.Now.AddSeconds(20);
 				while (requests.Count < 2 && DateTime.Now < end)
 					Application.DoEvents();
-				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListernerPort, requests[1]);
+				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListernerPort + "  ", requests[1]);
+			}
+		}
+
+		[Fact]
+		public void CacheViewerViewValueAsksForTheKey() {
+			ArrayList requests = new ArrayList();
+			ExplorerForm form;
+			AnalyzerToolBand band = Open(Serve(requests) + ".vsax", out form);
+			using (form) {
+				((TabControl)Field(band, "tabControl")).SelectedTab = (TabPage)Field(band, "tabCacheViewerPage");
+				object cacheViewer = Field(band, "cacheViewer");
+				List<CacheEntry> cache = new List<CacheEntry>();
+				cache.Add(new CacheEntry());
+				cache[0].Key = "greeting";
+				cache[0].IsPublic = true;
+				cacheViewer.GetType().GetMethod("Comunicator_CacheReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cacheViewer, new object[] { null, new CacheReceivedEventArgs(cache) });
+				ListViewItem item = ((ListView)Field(cacheViewer, "listView")).Items[0];
+				Assert.Equal("listViewGroupPublic", item.Group.Name);
+				item.Selected = true;
+				((ToolStripMenuItem)Field(cacheViewer, "toolStripMenuViewValue")).PerformClick();
+				DateTime end = DateTime.Now.AddSeconds(20);
+				while (requests.Count < 2 && DateTime.Now < end)
+					Application.DoEvents();
+				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListernerPort + " greeting True", requests[1]);
 			}
 		}
 	}
