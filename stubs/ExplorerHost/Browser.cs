@@ -47,12 +47,19 @@ namespace ExplorerHost
 			Thread thread = new Thread(delegate()
 			{
 				byte[] source = Fetch(url, headers, postData);
-				this.owner.BeginInvoke(new MethodInvoker(delegate()
+				try
 				{
-					this.locationUrl = url;
-					this.document = new PageDocument(url, source);
-					this.OnDocumentComplete(url);
-				}));
+					this.owner.BeginInvoke(new MethodInvoker(delegate()
+					{
+						this.locationUrl = url;
+						this.document = new PageDocument(url, source);
+						this.OnDocumentComplete(url);
+					}));
+				}
+				catch (InvalidOperationException)
+				{
+					// The window was closed before the page came: nothing is left to show it.
+				}
 			});
 			thread.IsBackground = true;
 			thread.Start();
