@@ -1,26 +1,53 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Reflection;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Tcp;
-using System.Runtime.Serialization.Formatters;
 using System.Text;
+using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using ExplorerHost;
+using Sylavel.ViewStateAnalyzer.VSAToolBand;
 using Sylavel.ViewStateAnalyzer.WebProfiler;
 using Xunit;
-
-#pragma warning disable 618
+using Forms = System.Windows.Forms;
 
 namespace Sylavel.ViewStateAnalyzer.Tests {
-	// A MarshalByRefObject like the band, so the comunicator's event reaches it.
-	public class PageAnalysisTests : MarshalByRefObject {
-		private ViewStateControl received;
+	public class PageAnalysisTests {
+		// Internet Explorer's process, apart from the profiler's: the stand-in's window, whose band opens its own listener.
+		public class Explorer : MarshalByRefObject {
+			private ExplorerForm form = new ExplorerForm("http://127.0.0.1:1/");
+
+			private static object Field(object o, string name) {
+				return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+			}
+
+			public int Open() {
+				form.Show();
+				return ((AnalyzerToolBand)Field(form, "band")).Settings.ListernerPort;
+			}
+
+			// Pumps the band's messages until the Analyzes tab shows a tree; returns it as indented lines, grey ones marked.
+			public string Tree(out ViewStateControl page) {
+				Forms.TreeView tree = (Forms.TreeView)Field(Field(Field(form, "band"), "analyzer"), "stateTreeView");
+				DateTime end = DateTime.Now.AddSeconds(20);
+				while (tree.Nodes.Count == 0 && DateTime.Now < end)
+					Forms.Application.DoEvents();
+				page = (ViewStateControl)tree.Nodes[1].Nodes[0].Tag;
+				string text = Text(tree.Nodes[1], "");
+				form.Dispose();
+				return text;
+			}
+
+			private static string Text(Forms.TreeNode node, string indent) {
+				string text = indent + node.Text + (node.ForeColor == Analyzer.GrayColor ? " (grey)" : "") + "\n";
+				foreach (Forms.TreeNode child in node.Nodes)
+					text += Text(child, indent + " ");
+				return text;
+			}
+		}
 
 		// The band's navigation: the VSAID header names the port of its listener.
 		private class Request : SimpleWorkerRequest {
@@ -29,25 +56,11 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			public override string[][] GetUnknownRequestHeaders() { return new string[][] { new string[] { "VSAID", port } }; }
 		}
 
-		private void Comunicator_ViewStateReceived(object s, ViewStateReceivedEventArgs e) {
-			received = e.MainViewStateControl;
-		}
-
 		[Fact]
-		public void PageTreeReachesBandListener() {
-			// The band's listener, named apart from the client channel "tcp" that VSAnalyzerHandler registers in this process.
-			BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
-			serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
-			Hashtable properties = new Hashtable();
-			properties["name"] = "band";
-			properties["port"] = 0;
-			TcpChannel channel = new TcpChannel(properties, new BinaryClientFormatterSinkProvider(), serverSinkProvider);
-			ChannelServices.RegisterChannel(channel, false);
-			RemotingConfiguration.ApplicationName = "ViewStateAnalyzer";
-			RemotingConfiguration.RegisterWellKnownServiceType(typeof(ViewStateComunicator), "Comunicator", WellKnownObjectMode.Singleton);
-			string port = new Uri(channel.GetUrlsForUri("Comunicator")[0]).Port.ToString();
-			ViewStateComunicator comunicator = (ViewStateComunicator)Activator.GetObject(typeof(ViewStateComunicator), "tcp://localhost:" + port + "/ViewStateAnalyzer/Comunicator");
-			comunicator.ViewStateReceived += new ViewStateReceivedEventHandler(Comunicator_ViewStateReceived);
+		public void PageTreeReachesAnalyzesTab() {
+			AppDomain domain = AppDomain.CreateDomain("Internet Explorer", null, AppDomain.CurrentDomain.BaseDirectory, null, false);
+			Explorer explorer = (Explorer)domain.CreateInstanceAndUnwrap(typeof(Explorer).Assembly.FullName, typeof(Explorer).FullName);
+			string port = explorer.Open().ToString();
 			// The application's paths that a hosted SimpleWorkerRequest and Mono's configuration read.
 			string site = Path.Combine(Path.GetTempPath(), "vsa-tests");
 			AppDomain.CurrentDomain.SetData(".appVPath", "/");
@@ -70,17 +83,24 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				panel.Controls.Add(new Label());
 			};
 			StringWriter output = new StringWriter();
-			HttpContext.Current = new HttpContext(new Request(port, output));
+			Exception error = null;
+			// The server works while the band's UI thread (this one, in the other domain) pumps the tree it receives.
+			Thread server = new Thread(delegate() {
+				HttpContext.Current = new HttpContext(new Request(port, output));
+				try { page.ProcessRequest(HttpContext.Current); } catch (Exception ex) { error = ex; }
+				HttpContext.Current.Response.Flush();
+			});
+			server.Start();
+			ViewStateControl received;
+			string tree = explorer.Tree(out received);
+			server.Join();
+			AppDomain.Unload(domain);
 			// After sending the tree, Render reads the cache through HttpRuntime.CacheInternal, which Mono has not: the request stops there.
-			Assert.Throws<HttpUnhandledException>(delegate { page.ProcessRequest(HttpContext.Current); });
-			HttpContext.Current.Response.Flush();
-			ChannelServices.UnregisterChannel(channel);
+			Assert.IsType<HttpUnhandledException>(error);
+			// Mono keeps the label's Text in a Hashtable, which the tab shows with no value under ViewState.
+			Assert.Equal("http://127.0.0.1/default.aspx.vsax\n __Page: Unknown type\n  Controls\n   ctl00: HtmlForm\n    Controls\n     lbl: Label\n      ViewState\n     pnl: Panel (grey)\n      Controls\n       ctl01: Label (grey)\n", tree);
 			ViewStateControl lbl = received.VsControls[0].VsControls[0], pnl = received.VsControls[0].VsControls[1];
-			Assert.Equal("lbl", lbl.Id);
 			Assert.Contains("Hello", Encoding.UTF8.GetString(Convert.FromBase64String(lbl.ViewState)));
-			Assert.False(pnl.EnableViewState);
-			Assert.Null(pnl.ViewState);
-			Assert.Equal("pnl", pnl.VsControls[0].IdParentControlWithViewStateDisabled);
 			Assert.Equal("<span id=\"lbl\">Hello</span>", lbl.Html);
 			Assert.Equal(lbl.Html, output.ToString().Substring(lbl.HtmlStartIndex, lbl.HtmlEndIndex - lbl.HtmlStartIndex));
 			Assert.Matches("^<div id=\"pnl\">\\s*<span[^>]*></span>\\s*</div>$", pnl.Html);
