@@ -1,11 +1,9 @@
 using System;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using mshtml;
 using Sylavel.ViewStateAnalyzer.BandObjectLib;
 using Sylavel.ViewStateAnalyzer.VSAToolBand;
 using Sylavel.ViewStateAnalyzer.WebProfiler;
@@ -30,25 +28,6 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			public Browser Browser = new Browser();
 			public int OnFocusChangeIS(object punkObj, int fSetFocus) { return 0; }
 			public void QueryService(ref Guid guid, ref Guid riid, out object Obj) { Obj = Browser; }
-		}
-
-		// A document that saves its source through the IStream the band hands it.
-		private class Document : IHTMLDocument2, IPersistStreamInit {
-			public string Html;
-			public void Save(IStream pstm, int fClearDirty) {
-				byte[] bytes = Encoding.UTF8.GetBytes(Html);
-				IntPtr buf = Marshal.AllocHGlobal(bytes.Length);
-				Marshal.Copy(bytes, 0, buf, bytes.Length);
-				pstm.Write(buf, bytes.Length);
-				Marshal.FreeHGlobal(buf);
-			}
-			public FramesCollection frames { get { throw new NotImplementedException(); } }
-			public IHTMLElement createElement(string eTag) { throw new NotImplementedException(); }
-			public void GetClassID(ref Guid pClassID) { throw new NotImplementedException(); }
-			public int IsDirty() { throw new NotImplementedException(); }
-			public void Load(IStream pstm) { throw new NotImplementedException(); }
-			public void GetSizeMax(long pcbSize) { throw new NotImplementedException(); }
-			public void InitNew() { throw new NotImplementedException(); }
 		}
 
 		// The profiler's VSAnalyzerHandler registers a "tcp" channel in this process too, so the band's listener could not
@@ -90,11 +69,10 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 		public void SourceSearchByIdTagAndFreeText() {
 			using (AnalyzerToolBand band = NewBand(new Site())) {
 				HtmlSource htmlSource = new HtmlSource(band);
-				Document document = new Document();
-				document.Html = "<html>\r\n<body>\r\n<div id=\"pnl\">f(1)</div>\r\n<input id=\"btnOne\" />\r\n</body>\r\n</html>";
-				htmlSource.SetDocument(document);
+				string html = "<html>\r\n<body>\r\n<div id=\"pnl\">f(1)</div>\r\n<input id=\"btnOne\" />\r\n</body>\r\n</html>";
+				htmlSource.SetDocument(Page(html));
 				RichTextBox source = ((NumberedTextBoxUC)htmlSource.Controls[0]).TextBox;
-				string text = document.Html.Replace("\r\n", "\n");
+				string text = html.Replace("\r\n", "\n");
 				Assert.Equal(text, source.Text);
 
 				htmlSource.FindNew(new Research("btnOne", SearchTypes.ByID));
@@ -135,6 +113,23 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				Assert.Same(buttons[1], tree.SelectedNode.Tag);
 				Assert.Equal("No others match found", Shown(analyzer.FindNext));
 				Assert.Equal("No match found", Shown(delegate { analyzer.FindNew(new Research("lbl", SearchTypes.ByID)); }));
+			}
+		}
+
+		private static ExplorerHost.PageDocument Page(string html) {
+			return new ExplorerHost.PageDocument("http://localhost/", Encoding.UTF8.GetBytes(html));
+		}
+
+		[Fact]
+		public void RawViewStateJoinsSplitFieldsAndFlagsBadData() {
+			string split = "<input id=\"__VIEWSTATEFIELDCOUNT\" value=\"{0}\" /><input id=\"__VIEWSTATE\" value=\"/wEy\" /><input id=\"__VIEWSTATE1\" value=\"AA==\" />";
+			Assert.Equal("/wEyAA==", RawViewState.GetViewState(Page(string.Format(split, 2))));
+			Assert.Null(RawViewState.GetViewState(Page(string.Format(split, 3))));
+			using (AnalyzerToolBand band = NewBand(new Site())) {
+				RawViewState raw = new RawViewState(band);
+				raw.SetDocument(Page("<input id=\"__VIEWSTATE\" value=\"#bad\" />"));
+				((RadioButton)typeof(RawViewState).GetField("decodedButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raw)).Checked = true;
+				Assert.Equal("Invalid ViewState", ((Control)typeof(RawViewState).GetField("source", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raw)).Text);
 			}
 		}
 	}
