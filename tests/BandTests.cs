@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Text;
@@ -113,6 +114,37 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				Assert.Same(buttons[1], tree.SelectedNode.Tag);
 				Assert.Equal("No others match found", Shown(analyzer.FindNext));
 				Assert.Equal("No match found", Shown(delegate { analyzer.FindNew(new Research("lbl", SearchTypes.ByID)); }));
+			}
+		}
+
+		private static object Field(object o, string name) {
+			return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+		}
+
+		[Fact]
+		public void UndockedComparisonSharesWidthAndReturnsOnClose() {
+			using (AnalyzerToolBand band = NewBand(new Site())) {
+				band.AddSnapshot("one", DiffEngineTests.Tree(DiffEngineTests.With(new WebControls.Label(), "a")));
+				band.AddSnapshot("two", DiffEngineTests.Tree(DiffEngineTests.With(new WebControls.Label(), "a"), DiffEngineTests.With(new WebControls.TextBox(), "b")));
+				Snapshots snapshots = (Snapshots)Field(band, "snapshots");
+				List<SnapshotItem> items = (List<SnapshotItem>)Field(snapshots, "snapshots");
+				typeof(Snapshots).GetField("item1", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(snapshots, items[0]);
+				typeof(Snapshots).GetField("item2", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(snapshots, items[1]);
+				typeof(Snapshots).GetMethod("RefreshSnapsnots", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(snapshots, null);
+				Panel tabPanel = (Panel)Field(snapshots, "mainPanel");
+
+				using (ComparerContainer container = new ComparerContainer(tabPanel)) {
+					Panel panel = (Panel)Field(container, "mainPanel");
+					Assert.Equal(0, tabPanel.Controls.Count);
+					Assert.Equal(3, panel.Controls.Count);
+					Assert.Equal((panel.ClientRectangle.Width - panel.Controls[1].Width) / 2, panel.Controls[2].Width);
+					Assert.InRange(panel.Controls[0].Width - panel.Controls[2].Width, 0, 1);
+					container.Show();
+					container.Close();
+				}
+				Assert.Equal(3, tabPanel.Controls.Count);
+				Assert.IsType<SnapshotComparer>(tabPanel.Controls[0]);
+				Assert.IsType<DiffGraph>(tabPanel.Controls[1]);
 			}
 		}
 

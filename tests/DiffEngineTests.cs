@@ -9,7 +9,7 @@ using Xunit;
 namespace Sylavel.ViewStateAnalyzer.Tests {
 	public class DiffEngineTests {
 		// The page's tree, built the way the profiler builds it.
-		private static ViewStateControl Tree(params Control[] controls) {
+		internal static ViewStateControl Tree(params Control[] controls) {
 			Page page = new Page();
 			foreach (Control c in controls)
 				page.Controls.Add(c);
@@ -23,7 +23,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			return vsControl;
 		}
 
-		private static Control With(Control c, string id) {
+		internal static Control With(Control c, string id) {
 			c.ID = id;
 			return c;
 		}

@@ -37,6 +37,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 			// Needs at least three controls: the middle one keeps its width and the outer two
 			// share the rest, e.g. (714 - 20) / 2 = 347 each.
 			ResizeComparers();
+			this.Resize += new System.EventHandler(this.ComparerContainer_Resize);
 		}
 
 		/// <summary>
@@ -102,7 +103,6 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Snapshots comparer";
-			this.Resize += new System.EventHandler(this.ComparerContainer_Resize);
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ComparerContainer_FormClosing);
 			this.panel.ResumeLayout(false);
 			this.ResumeLayout(false);
