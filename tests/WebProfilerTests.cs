@@ -59,12 +59,18 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			Assert.Equal(2, config.viewer[0].priority);
 		}
 
+		private void SendButton_Click(object sender, EventArgs e) {
+		}
+
 		[Fact]
 		public void ButtonEventsReadFromControlsAnalyzes() {
 			Page page = new Page();
 			Button button = new Button();
+			button.Click += new EventHandler(SendButton_Click);
 			page.Controls.Add(button);
-			Assert.NotNull(new ViewStateControl(null, button).Events);
+			// Each runtime finds its own field name for the event, and lists it once.
+			EventAnalyze click = Assert.Single(new ViewStateControl(null, button).Events, delegate(EventAnalyze e) { return e.EventName == "Click"; });
+			Assert.Equal("SendButton_Click", Assert.Single(click.Handlers).MethodName);
 		}
 
 		[Fact]
