@@ -117,24 +117,20 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			}
 		}
 
-		private static object Field(object o, string name) {
-			return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-		}
-
 		[Fact]
 		public void UndockedComparisonSharesWidthAndReturnsOnClose() {
 			using (AnalyzerToolBand band = NewBand(new Site())) {
 				band.AddSnapshot("one", DiffEngineTests.Tree(DiffEngineTests.With(new WebControls.Label(), "a")));
 				band.AddSnapshot("two", DiffEngineTests.Tree(DiffEngineTests.With(new WebControls.Label(), "a"), DiffEngineTests.With(new WebControls.TextBox(), "b")));
-				Snapshots snapshots = (Snapshots)Field(band, "snapshots");
-				List<SnapshotItem> items = (List<SnapshotItem>)Field(snapshots, "snapshots");
+				Snapshots snapshots = (Snapshots)StandInTests.Field(band, "snapshots");
+				List<SnapshotItem> items = (List<SnapshotItem>)StandInTests.Field(snapshots, "snapshots");
 				typeof(Snapshots).GetField("item1", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(snapshots, items[0]);
 				typeof(Snapshots).GetField("item2", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(snapshots, items[1]);
 				typeof(Snapshots).GetMethod("RefreshSnapsnots", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(snapshots, null);
-				Panel tabPanel = (Panel)Field(snapshots, "mainPanel");
+				Panel tabPanel = (Panel)StandInTests.Field(snapshots, "mainPanel");
 
 				using (ComparerContainer container = new ComparerContainer(tabPanel)) {
-					Panel panel = (Panel)Field(container, "mainPanel");
+					Panel panel = (Panel)StandInTests.Field(container, "mainPanel");
 					Assert.Equal(0, tabPanel.Controls.Count);
 					Assert.Equal(3, panel.Controls.Count);
 					Assert.Equal((panel.ClientRectangle.Width - panel.Controls[1].Width) / 2, panel.Controls[2].Width);

@@ -17,7 +17,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 		private static string ViewState = new System.Web.UI.ObjectStateFormatter().Serialize(new System.Web.UI.Pair("Visits", 3));
 		private static string Page = "<html><body><form><input type=\"hidden\" name=\"__VIEWSTATE\" id=\"__VIEWSTATE\" value=\"" + ViewState + "\" /></form></body></html>";
 
-		private static object Field(object o, string name) {
+		internal static object Field(object o, string name) {
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
