@@ -32,7 +32,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 		}
 
 		// The profiler's VSAnalyzerHandler registers a "tcp" channel in this process too, so the band's listener could not
-		// register its own; a named remoting application makes the band skip it, as a second band in the same browser does.
+		// register its own; a remoting application that no band named makes the band skip it.
 		private static AnalyzerToolBand NewBand(Site site) {
 			RemotingConfiguration.ApplicationName = "ViewStateAnalyzer";
 			AnalyzerToolBand band = new AnalyzerToolBand();
@@ -85,6 +85,12 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				Assert.Equal(text.IndexOf("f(1)"), source.SelectionStart);
 				Assert.Equal("No others match found", Shown(htmlSource.FindNext));
 				Assert.Equal("f(1)", source.SelectedText);
+
+				// A key other than F3 goes to the band's active control; with none it is left to the browser.
+				MSG key = new MSG();
+				key.message = 0x100;
+				key.wParam = 37;
+				Assert.Equal(1, band.TranslateAcceleratorIO(ref key));
 			}
 		}
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -19,6 +21,8 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 		// Internet Explorer's process, apart from the profiler's: the stand-in's window, whose band opens its own listener.
 		public class Explorer : MarshalByRefObject {
 			private ExplorerForm form = new ExplorerForm("http://127.0.0.1:1/");
+			// A second window of the same browser: its band shares the first one's listener.
+			private ExplorerForm second = new ExplorerForm("http://127.0.0.1:1/");
 
 			private static object Field(object o, string name) {
 				return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -26,17 +30,19 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 
 			public int Open() {
 				form.Show();
-				return ((AnalyzerToolBand)Field(form, "band")).Settings.ListernerPort;
+				second.Show();
+				return ((AnalyzerToolBand)Field(second, "band")).Settings.ListernerPort;
 			}
 
 			// Pumps the band's messages until the Analyzes tab shows a tree; returns it as indented lines, grey ones marked.
 			public string Tree(out ViewStateControl page) {
-				Forms.TreeView tree = (Forms.TreeView)Field(Field(Field(form, "band"), "analyzer"), "stateTreeView");
+				Forms.TreeView tree = (Forms.TreeView)Field(Field(Field(second, "band"), "analyzer"), "stateTreeView");
 				DateTime end = DateTime.Now.AddSeconds(20);
 				while (tree.Nodes.Count == 0 && DateTime.Now < end)
 					Forms.Application.DoEvents();
 				page = (ViewStateControl)tree.Nodes[1].Nodes[0].Tag;
 				string text = Text(tree.Nodes[1], "");
+				second.Dispose();
 				form.Dispose();
 				return text;
 			}
@@ -61,6 +67,10 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			AppDomain domain = AppDomain.CreateDomain("Internet Explorer", null, AppDomain.CurrentDomain.BaseDirectory, null, false);
 			Explorer explorer = (Explorer)domain.CreateInstanceAndUnwrap(typeof(Explorer).Assembly.FullName, typeof(Explorer).FullName);
 			string port = explorer.Open().ToString();
+			// The listener takes connections from this machine only.
+			IPEndPoint[] listeners = Array.FindAll(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), delegate(IPEndPoint e) { return e.Port.ToString() == port; });
+			Assert.NotEmpty(listeners);
+			Assert.True(Array.TrueForAll(listeners, delegate(IPEndPoint e) { return IPAddress.IsLoopback(e.Address); }));
 			// The application's paths that a hosted SimpleWorkerRequest and Mono's configuration read.
 			string site = Path.Combine(Path.GetTempPath(), "vsa-tests");
 			AppDomain.CurrentDomain.SetData(".appVPath", "/");

@@ -46,7 +46,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 		}
 
 		// The profiler's VSAnalyzerHandler registers its own "tcp" channel in this test process, so the band skips its
-		// listener, as a second band in the same browser does (see BandTests).
+		// listener under a remoting application that no band named (see BandTests).
 		private static AnalyzerToolBand Open(string url, out ExplorerForm form) {
 			System.Runtime.Remoting.RemotingConfiguration.ApplicationName = "ViewStateAnalyzer";
 			form = new ExplorerForm(url);

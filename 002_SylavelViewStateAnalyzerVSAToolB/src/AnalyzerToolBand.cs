@@ -7,6 +7,7 @@ using System.Collections;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Diagnostics;
+using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters;
 using System.Windows.Forms;
@@ -71,6 +72,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         private string _lastUrlAnalyzed;
         private ViewStateControl lastViewStateControl;
         private bool skipNextNavigation;
+        // Porta del listener aperto dal primo tool band del processo, usata anche dagli altri
+        private static int listenerPort;
 		#endregion
 		
 		[DllImport("uxtheme.dll", EntryPoint = "DrawThemeParentBackground", CharSet = CharSet.Auto)]
@@ -103,6 +106,11 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 			if( disposing && components != null )
 			{
 				components.Dispose();
+			}
+			if( disposing && comunicator != null )
+			{
+				comunicator.ViewStateReceived -= new ViewStateReceivedEventHandler(Comunicator_ViewStateReceived);
+				comunicator.CacheReceived -= new CacheReceivedEventHandler(this.cacheViewer.Comunicator_CacheReceived);
 			}
 			base.Dispose( disposing );
 		}
@@ -560,11 +568,14 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         /// </summary>
         private void StartService()
         {
-            if (this.DesignMode || (RemotingConfiguration.ApplicationName != null && RemotingConfiguration.ApplicationName.Length > 0))
+            if (this.DesignMode || (listenerPort == 0 && RemotingConfiguration.ApplicationName != null && RemotingConfiguration.ApplicationName.Length > 0))
                 return;
             try
             {
-                bool registered = false;
+                // Un altro tool band del processo ha già aperto il canale: si usa la sua porta
+                bool registered = listenerPort != 0;
+                if (registered)
+                    this.Settings.ListernerPort = listenerPort;
                 IChannel channel = null;
                 int loop = 0;
                 // Alla prima prova effettua la regostrazione su una porta, poi verifica l'esito
@@ -579,6 +590,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                     BinaryClientFormatterSinkProvider clientSinkProvider = new BinaryClientFormatterSinkProvider();
                     IDictionary iDictionary = new Hashtable();
                     iDictionary["port"] = this.Settings.ListernerPort;
+                    // Solo il WebProfiler della stessa macchina invia i dati (localhost)
+                    iDictionary["bindTo"] = IPAddress.Loopback.ToString();
 
                     try
                     {
@@ -593,9 +606,13 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                     catch (SocketException) { }
                 }
 
-                RemotingConfiguration.ApplicationName = "ViewStateAnalyzer";
+                if (listenerPort == 0)
+                {
+                    RemotingConfiguration.ApplicationName = "ViewStateAnalyzer";
 
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(ViewStateComunicator), "Comunicator", WellKnownObjectMode.Singleton);
+                    RemotingConfiguration.RegisterWellKnownServiceType(typeof(ViewStateComunicator), "Comunicator", WellKnownObjectMode.Singleton);
+                    listenerPort = this.Settings.ListernerPort;
+                }
 
                 // Crea il ricevitore
                 this.comunicator = (ViewStateComunicator)Activator.GetObject(typeof(ViewStateComunicator), string.Format("{0}://localhost:{1}/ViewStateAnalyzer/Comunicator", this.Settings.ListernerProtocol, this.Settings.ListernerPort));
@@ -773,7 +790,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 
                 if (string.IsNullOrEmpty(extension))
                 {
-                    builder.Path = string.Format("{0}default.aspx{1}", builder.Path, VsaExtension);
+                    builder.Path = string.Format("{0}/default.aspx{1}", builder.Path.TrimEnd('/'), VsaExtension);
                 }
                 else if (string.Compare(extension, VsaExtension, true)!=0)
                     builder.Path += VsaExtension;
@@ -830,7 +847,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 for (active = this.ActiveControl; active is ContainerControl; active=((ContainerControl)active).ActiveControl)
                   ;
                 
-                SendMessage(active.Handle, msg.message, Convert.ToInt32(msg.wParam), Convert.ToInt32(msg.lParam));
+                if (active != null)
+                    SendMessage(active.Handle, msg.message, Convert.ToInt32(msg.wParam), Convert.ToInt32(msg.lParam));
             }
             return base.TranslateAcceleratorIO (ref msg);
         }

@@ -12,9 +12,9 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 			using (Pen p = new Pen(SystemColors.MenuHighlight,1))
 			{
 				p.DashStyle = DashStyle.Dot;
-				// Right is exclusive, so Right - 1 keeps the dotted line inside the repainted
-				// area's right edge.
-				pevent.Graphics.DrawLine(p, pevent.ClipRectangle.Right - 1, pevent.ClipRectangle.Top, pevent.ClipRectangle.Right - 1, pevent.ClipRectangle.Bottom);
+				// Right is exclusive, so Right - 1 keeps the dotted line on the label's own right
+				// edge, over the height of the repainted area.
+				pevent.Graphics.DrawLine(p, this.ClientRectangle.Right - 1, pevent.ClipRectangle.Top, this.ClientRectangle.Right - 1, pevent.ClipRectangle.Bottom);
 			}
 		}
 	}

@@ -71,7 +71,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 		public void SetDocument (IHTMLDocument2 document)
 		{
 			source.TextBox.Text = this.GetHtml((IPersistStreamInit)document);
-			this.lastMatch = 0;
+			this.lastMatch = -1;
 		}
 
 		// Lettura attraverso stream
@@ -128,7 +128,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 				return;
 
 
-			this.lastMatch = 0;
+			this.lastMatch = -1;
 			this.lastRegex = new Regex(strRegex, RegexOptions.IgnoreCase);
 			this.FindNext();
 		}
@@ -140,7 +140,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 			if (source.Length > this.lastMatch)
 			{
 				// The search starts one past the previous match, so a match at 10 makes the next
-				// search begin at 11.
+				// search begin at 11; a new search (-1) begins at 0.
 				Match m = this.lastRegex.Match(source, this.lastMatch + 1);
 				
 				// Risultato positivo

@@ -114,7 +114,10 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 }
             }
             else
+            {
                 source.ResetText();
+                lengthLabel.ResetText();
+            }
         }
 
         private void RawButton_CheckedChanged(object sender, EventArgs e)

@@ -64,8 +64,10 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         {
             currentSnapshots.Text = String.Format("Current snapshots: {0}",snapshots.Count);
 
-            // Old comparers are cleared on every refresh, so their AfterSelect handlers go with
-            // them and no duplicate subscriptions remain.
+            // Old comparers are disposed and cleared on every refresh, so their AfterSelect
+            // handlers and handles go with them and no duplicate subscriptions remain.
+            for (int i = mainPanel.Controls.Count - 1; i >= 0; i--)
+                mainPanel.Controls[i].Dispose();
             mainPanel.Controls.Clear();
             // Both snapshots must be chosen before a diff is built; until then the panel holds
             // only a link that opens the chooser.

@@ -28,7 +28,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 using (Graphics g = Graphics.FromHdc(m.WParam))
                 {
                     Rectangle rect = new Rectangle(0, 0, this.Size.Width - 1, this.Size.Height - 1);
-                    g.DrawRectangle(new Pen(System.Windows.Forms.VisualStyles.VisualStyleInformation.TextControlBorder), rect);
+                    using (Pen pen = new Pen(System.Windows.Forms.VisualStyles.VisualStyleInformation.TextControlBorder))
+                        g.DrawRectangle(pen, rect);
                     rect.Inflate(-1, -1);
                     g.DrawRectangle(System.Drawing.SystemPens.Window, rect);
                 }
