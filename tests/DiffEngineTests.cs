@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -40,6 +41,19 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 		[Fact]
 		public void EqualTreesGiveOneUnchangedSpan() {
 			Assert.Equal("NoChange 0 0 2;", Diff(Tree(With(new Label(), "a"), With(new TextBox(), "b")), Tree(With(new Label(), "a"), With(new TextBox(), "b"))));
+		}
+
+		[Fact]
+		public void IdLessControlUnderPanelWithViewStateOffSortsAfterIt() {
+			Panel panel = (Panel)With(new Panel(), "p");
+			panel.EnableViewState = false;
+			panel.Controls.Add(new Label());
+			ViewStateControl pnl = Tree(panel).VsControls[0], label = pnl.VsControls[0];
+			Assert.Equal("p", label.IdParentControlWithViewStateDisabled);
+			Assert.False(label.HasId);
+			// The control with an ID sorts first, whichever side is compared.
+			Assert.True(((IComparable)pnl).CompareTo(label) < 0);
+			Assert.True(((IComparable)label).CompareTo(pnl) > 0);
 		}
 
 		[Fact]

@@ -21,6 +21,7 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 		private Type cacheEntryType = Type.GetType("System.Web.Caching.CacheEntry");
 		private static object _cacheInternal;
 		private static CacheViewer.cacheViewer _cacheConfig;
+		private static object _cacheConfigLock = new object();
 
 
 
@@ -159,11 +160,17 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 		}
 
 		private static System.Collections.Generic.List<CacheEntry> GetSingleCache(object cacheSingle) {
-			// The internal dictionary is enumerated with no lock held.
+			// The internal dictionary is copied under the cache's own lock, which the cache holds
+			// while it adds or removes entries; the copy is then read with no lock held.
 			IDictionary entries = (IDictionary)cacheSingle.GetType().GetField("_entries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cacheSingle);
+			DictionaryEntry[] copy;
+			lock (cacheSingle.GetType().GetField("_lock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cacheSingle)) {
+				copy = new DictionaryEntry[entries.Count];
+				entries.CopyTo(copy, 0);
+			}
 
-			System.Collections.Generic.List<CacheEntry> list = new System.Collections.Generic.List<CacheEntry>(entries.Count);
-			foreach(DictionaryEntry entry in entries) {
+			System.Collections.Generic.List<CacheEntry> list = new System.Collections.Generic.List<CacheEntry>(copy.Length);
+			foreach(DictionaryEntry entry in copy) {
 				CacheEntry ce = new CacheEntry();
 				Type t = entry.Key.GetType();
 				// For a CacheEntry, IsPublic and Key live on the base type while Value and the
@@ -267,37 +274,39 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 
 		private static CacheViewer.cacheViewer CacheConfig {
 			get {
-				if(_cacheConfig == null) {
-					// If the section is missing, an empty configuration still gets the four
-					// built-in viewers.
-					_cacheConfig = (CacheViewer.cacheViewer)HttpContext.GetAppConfig("cacheViewer");
-					if(_cacheConfig == null)
-						_cacheConfig = new CacheViewer.cacheViewer();
+				lock(_cacheConfigLock) {
+					if(_cacheConfig == null) {
+						// If the section is missing, an empty configuration still gets the four
+						// built-in viewers. The lock keeps other requests out until they are in.
+						_cacheConfig = (CacheViewer.cacheViewer)HttpContext.GetAppConfig("cacheViewer");
+						if(_cacheConfig == null)
+							_cacheConfig = new CacheViewer.cacheViewer();
 
-					int l = ( _cacheConfig.viewer == null ) ? 0 : _cacheConfig.viewer.Length;
+						int l = ( _cacheConfig.viewer == null ) ? 0 : _cacheConfig.viewer.Length;
 
-					// Four built-in viewers come first, then configured ones. At equal priority a
-					// later entry wins, so configured viewers override the built-ins.
-					viewerType[] list = new viewerType[4 + l];
-					list[0] = new viewerType();
-					// The built-in viewers name types by string, so they match only when this
-					// exact System.Web version loads.
-					list[0].clrType = "System.Web.Caching.CachedRawResponse, System.Web, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
-					list[0].typeHandler = typeof(CacheViewer.CachedRawResponse).AssemblyQualifiedName;
-					list[1] = new viewerType();
-					list[1].clrType = "System.Web.SessionState.InProcSessionState, System.Web, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
-					list[1].typeHandler = typeof(CacheViewer.InProcSessionState).AssemblyQualifiedName;
-					list[2] = new viewerType();
-					list[2].TrueType = typeof(System.Data.DataSet);
-					list[2].typeHandler = typeof(CacheViewer.DataSet).AssemblyQualifiedName;
-					list[3] = new viewerType();
-					list[3].clrType = "System.Web.CachedPathData, System.Web, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
-					list[3].typeHandler = typeof(CacheViewer.CachedPathData).AssemblyQualifiedName;
+						// Four built-in viewers come first, then configured ones. At equal priority a
+						// later entry wins, so configured viewers override the built-ins.
+						viewerType[] list = new viewerType[4 + l];
+						list[0] = new viewerType();
+						// The built-in viewers name types by string, so they match only when this
+						// exact System.Web version loads.
+						list[0].clrType = "System.Web.Caching.CachedRawResponse, System.Web, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
+						list[0].typeHandler = typeof(CacheViewer.CachedRawResponse).AssemblyQualifiedName;
+						list[1] = new viewerType();
+						list[1].clrType = "System.Web.SessionState.InProcSessionState, System.Web, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
+						list[1].typeHandler = typeof(CacheViewer.InProcSessionState).AssemblyQualifiedName;
+						list[2] = new viewerType();
+						list[2].TrueType = typeof(System.Data.DataSet);
+						list[2].typeHandler = typeof(CacheViewer.DataSet).AssemblyQualifiedName;
+						list[3] = new viewerType();
+						list[3].clrType = "System.Web.CachedPathData, System.Web, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
+						list[3].typeHandler = typeof(CacheViewer.CachedPathData).AssemblyQualifiedName;
 
-					if ( _cacheConfig.viewer != null ) {
-						_cacheConfig.viewer.CopyTo(list, 4);
+						if ( _cacheConfig.viewer != null ) {
+							_cacheConfig.viewer.CopyTo(list, 4);
+						}
+						_cacheConfig.viewer = list;
 					}
-					_cacheConfig.viewer = list;
 				}
 				return _cacheConfig;
 			}

@@ -32,12 +32,12 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 		/// </summary>
 		private string _idParentControlWithViewStateDisabled;
 		// Cache dei MethodInfo
-		private static Hashtable vsMethodInfos = new Hashtable();
+		private static Hashtable vsMethodInfos = Hashtable.Synchronized(new Hashtable());
 		/// <summary>
-		/// Both caches are static Hashtables filled without a lock, and types with no such method
-		/// are looked up again each time.
+		/// Both caches are static Hashtables shared by concurrent requests, so writes go through
+		/// a synchronized wrapper; types with no such method are looked up again each time.
 		/// </summary>
-		private static Hashtable csMethodInfos = new Hashtable();
+		private static Hashtable csMethodInfos = Hashtable.Synchronized(new Hashtable());
 		// Elenco degli eventi attivi
 		private EventAnalyze[] _events;
 		// Dati da NON serializzare
@@ -101,7 +101,8 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 			if (_enableViewState) {
 				Control c = GetControlParentWithViewStateDisabled(control);
 				if (c != null){
-					this._idParentControlWithViewStateDisabled = GetControlID(c);
+					// c.ID, not GetControlID(c), which would set this control's _hasId from the ancestor
+					this._idParentControlWithViewStateDisabled = c.ID;
 				}
 					
 			}
@@ -348,12 +349,12 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 
 			ViewStateControl brother = (ViewStateControl)obj;
 
-			// Two siblings with IDs are ordered by ID. If only one has an ID, the caller's control
-			// sorts first, so the result depends on which side is compared.
+			// Two siblings with IDs are ordered by ID. If only one has an ID, that one sorts first,
+			// whichever side is compared.
 			if (this.HasId && brother.HasId && brother.Id != this.Id) {
 				return this.Id.CompareTo(brother.Id);
 			} else if (this.HasId != brother.HasId) {
-				return -1;
+				return this.HasId ? -1 : 1;
 			} else if (brother.ControlTypeLoaded != null && this.ControlTypeLoaded != null) {
 				if (brother.ControlTypeLoaded.Equals(this.ControlTypeLoaded)) {
 					return 0;

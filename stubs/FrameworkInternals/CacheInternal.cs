@@ -1,6 +1,6 @@
 // Stand-in for the .NET Framework's internal cache (HttpRuntime.CacheInternal), in the shape the
 // web profiler's PageAnalyzerInternal reads by reflection: Remove and DoGet on the base type,
-// _entries on the type itself. It holds Mono's HttpRuntime.Cache; the state and dates that the
+// _entries and its _lock on the type itself. It holds Mono's HttpRuntime.Cache; the state and dates that the
 // public cache does not give stay at their defaults.
 using System.Collections;
 using System.Web;
@@ -32,6 +32,7 @@ namespace FrameworkInternals
 	internal class CacheSingle : CacheInternal
 	{
 		private IDictionary _entries = new Hashtable();
+		private object _lock = new object();
 
 		/// <summary>
 		/// Reads the entries again from HttpRuntime.Cache.
@@ -41,7 +42,8 @@ namespace FrameworkInternals
 			Hashtable entries = new Hashtable();
 			foreach (DictionaryEntry entry in HttpRuntime.Cache)
 				entries.Add(new CacheKey((string)entry.Key), entry.Value);
-			_entries = entries;
+			lock (_lock)
+				_entries = entries;
 		}
 	}
 
