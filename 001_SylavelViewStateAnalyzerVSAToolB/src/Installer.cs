@@ -71,8 +71,9 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 				XmlDocument doc = element.OwnerDocument;
 				element.ParentNode.RemoveChild(element);
 				doc.Save(this.configFileName);
-			} catch (Exception) {
-
+			} catch (Exception ex) {
+				// Uninstall fails, so installutil does not report what is left behind as removed
+				throw new InstallException(ex.Message, ex);
 			}
 		}
 
@@ -96,11 +97,16 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 
 		protected void InvalidateExplorerBarsList() {
 			try {
-				Microsoft.Win32.RegistryKey openKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Discardable\PostSetup\Component Categories", true);
-				// Deleting the cached Enum subkeys makes the browser rebuild its toolbar lists.
-				// The false argument means a missing subkey is not an error.
-				openKey.OpenSubKey("{00021493-0000-0000-C000-000000000046}", true).DeleteSubKey("Enum", false);
-				openKey.OpenSubKey("{00021494-0000-0000-C000-000000000046}", true).DeleteSubKey("Enum", false);
+				using (Microsoft.Win32.RegistryKey openKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Discardable\PostSetup\Component Categories", true))
+				using (Microsoft.Win32.RegistryKey infoBandKey = openKey.OpenSubKey("{00021493-0000-0000-C000-000000000046}", true))
+				using (Microsoft.Win32.RegistryKey commBandKey = openKey.OpenSubKey("{00021494-0000-0000-C000-000000000046}", true)) {
+					// Deleting the cached Enum subkeys makes the browser rebuild its toolbar lists.
+					// A missing category or a missing subkey (the false argument) is not an error.
+					if (infoBandKey != null)
+						infoBandKey.DeleteSubKey("Enum", false);
+					if (commBandKey != null)
+						commBandKey.DeleteSubKey("Enum", false);
+				}
 			} catch {
 			}
 		}
