@@ -11,7 +11,7 @@ dotnet build -nodeReuse:false stubs/ExplorerHost/ExplorerHost.csproj
 dotnet build -nodeReuse:false stubs/FrameworkInternals/FrameworkInternals.csproj
 bash stubs/lowercase-gac.sh
 mkdir -p stubs/site/bin
-cp 003_SylavelViewStateAnalyzerWebProfi/bin/Debug/net48/Sylavel.ViewStateAnalyzer.WebProfiler.dll stubs/FrameworkInternals/bin/Debug/net48/FrameworkInternals.dll stubs/site/bin/
+cp Sylavel.ViewStateAnalyzer.WebProfiler/bin/Debug/net48/Sylavel.ViewStateAnalyzer.WebProfiler.dll stubs/FrameworkInternals/bin/Debug/net48/FrameworkInternals.dll stubs/site/bin/
 
 tmp=$(mktemp -d)
 cat > "$tmp/nginx.conf" <<CONF
