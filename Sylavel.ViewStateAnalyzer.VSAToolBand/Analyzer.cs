@@ -280,14 +280,14 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 				PopulateValue(controlStateNode, c);
 			}
 			// Propago all'eventuale figlio
-			TreeNode lastChildCollection = new TreeNode("Controls", 9, 9);
-			lastChildCollection.Tag = vsControl.VsControls;
+			TreeNode controlsNode = new TreeNode("Controls", 9, 9);
+			controlsNode.Tag = vsControl.VsControls;
 			foreach(ViewStateControl c1 in vsControl.VsControls)
 			{
-				PopulateViewState(lastChildCollection, c1);
+				PopulateViewState(controlsNode, c1);
 			}
-			if (lastChildCollection.Nodes.Count > 0)
-				node.Nodes.Add(lastChildCollection);
+			if (controlsNode.Nodes.Count > 0)
+				node.Nodes.Add(controlsNode);
 
 			// Add node
 			parent.Nodes.Add(node);

@@ -836,8 +836,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 if (msg.wParam == VK_F3)
                 {
                     // Verifica i tasti modificatori che causavano il problema
-                    int nWParam=unchecked((int)msg.lParam);
-                    if (nWParam == 0x3D0001)
+                    int lParam=unchecked((int)msg.lParam);
+                    if (lParam == 0x3D0001)
                         this.FindNext();
                     return 0; // S_OK
                 }

@@ -89,24 +89,24 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 
             // Each comparer receives the same diff results; the first argument tells it whether it
             // shows item1, so it can read the spans from the correct side.
-            SnapshotComparer rightPanel = AddSnapshotItem(item1, item2, results);
-            SnapshotComparer leftPanel = AddSnapshotItem(item2, item1, results);
+            SnapshotComparer firstPanel = AddSnapshotItem(item1, item2, results);
+            SnapshotComparer secondPanel = AddSnapshotItem(item2, item1, results);
 
             // The graph needs as many rows as the longer side, so that every line of both panels
             // has a connector.
-            DiffGraph graph = new DiffGraph(Math.Max(rightPanel.Count,leftPanel.Count),rightPanel.Diff,leftPanel.Diff);
+            DiffGraph graph = new DiffGraph(Math.Max(firstPanel.Count,secondPanel.Count),firstPanel.Diff,secondPanel.Diff);
 
-            // Docked controls are laid out in reverse order of addition: rightPanel docks left
-            // first, then the graph, and leftPanel fills the remaining space.
-            mainPanel.Controls.Add(leftPanel);
+            // Docked controls are laid out in reverse order of addition: firstPanel docks left
+            // first, then the graph, and secondPanel fills the remaining space.
+            mainPanel.Controls.Add(secondPanel);
             mainPanel.Controls.Add(graph);
-            mainPanel.Controls.Add(rightPanel);
+            mainPanel.Controls.Add(firstPanel);
 
             graph.Dock = DockStyle.Left;
-            // rightPanel takes half of the width left over beside the graph, and leftPanel fills
+            // firstPanel takes half of the width left over beside the graph, and secondPanel fills
             // the rest.
-            rightPanel.Width = (mainPanel.ClientRectangle.Width - graph.Width)/2;
-            leftPanel.Dock = DockStyle.Fill;
+            firstPanel.Width = (mainPanel.ClientRectangle.Width - graph.Width)/2;
+            secondPanel.Dock = DockStyle.Fill;
 
             mainPanel.ResumeLayout();
         }

@@ -84,10 +84,10 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler
 					return null;               
 				}               
 				
-				bool isprivate =                   
+				bool isPublic =                   
 					Convert.ToBoolean(context.Request.Headers["CACHEISPUBLIC"]);               
 				
-				return PageAnalyzerInternal.GetCacheHandler(isprivate,                   
+				return PageAnalyzerInternal.GetCacheHandler(isPublic,                   
 					cachedPage);           
 			} else {               
 				

@@ -22,10 +22,10 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler.CacheViewer
 		protected override void PrepareXml(XmlTextWriter writer, object value) 
 		{           
 			writer.WriteStartElement("cachedRawResponse");            
-			object _rawResponse = GetField(value, "_rawResponse");            
-			PropertyInfo propertyInfo = _rawResponse.GetType().GetProperty("Buffers",               
+			object rawResponse = GetField(value, "_rawResponse");            
+			PropertyInfo propertyInfo = rawResponse.GetType().GetProperty("Buffers",               
 				BindingFlags.NonPublic | BindingFlags.Instance);            
-			ArrayList buffers = (ArrayList) propertyInfo.GetValue(_rawResponse, null);            
+			ArrayList buffers = (ArrayList) propertyInfo.GetValue(rawResponse, null);            
 			foreach (object elementObj in buffers)            {               
 				MethodInfo getBytesMethod = elementObj.GetType().               
 					GetMethod("System.Web.IHttpResponseElement.GetBytes",               
