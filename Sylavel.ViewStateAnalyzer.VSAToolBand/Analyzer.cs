@@ -907,7 +907,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 				{
 					if (dialog.ShowDialog(this) == DialogResult.OK)
 					{
-						ToolBand.AddSnapshot(dialog.SnapshotNameChoosen, lastViewState);
+						ToolBand.AddSnapshot(dialog.SnapshotNameChosen, lastViewState);
 						// The button stays disabled after a snapshot until a new view state
 						// repopulates the tree, so each received state is saved at most once.
 						snapshotButton.Enabled = false;

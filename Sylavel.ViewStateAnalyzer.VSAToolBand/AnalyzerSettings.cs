@@ -14,8 +14,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 		private bool _colorizeHtml;
 		[NonSerialized]
 		private EventHandler _colorizeHtmlChanged;
-		private string _listernerProtocol = "tcp";
-		private int _listernerPort = 1611;
+		private string _listenerProtocol = "tcp";
+		private int _listenerPort = 1611;
 
 		#endregion Fields 
 
@@ -62,17 +62,17 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 		}
 
 		[XmlIgnore]
-		public string ListernerProtocol
+		public string ListenerProtocol
 		{
-			get { return _listernerProtocol; }
-			set { _listernerProtocol = value; }
+			get { return _listenerProtocol; }
+			set { _listenerProtocol = value; }
 		}
 
 		[XmlIgnore]
-		public int ListernerPort
+		public int ListenerPort
 		{
-			get { return _listernerPort; }
-			set { _listernerPort = value; }
+			get { return _listenerPort; }
+			set { _listenerPort = value; }
 		}
 
 		#endregion Properties 

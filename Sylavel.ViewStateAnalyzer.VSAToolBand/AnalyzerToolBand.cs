@@ -396,8 +396,8 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 if (this._settings == null)
                 {
                     this._settings = new AnalyzerSettings();
-                    this._settings.ListernerPort = 1611;
-                    this._settings.ListernerProtocol = "tcp";
+                    this._settings.ListenerPort = 1611;
+                    this._settings.ListenerProtocol = "tcp";
                 }
                 return this._settings;
             }
@@ -575,7 +575,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 // Un altro tool band del processo ha già aperto il canale: si usa la sua porta
                 bool registered = listenerPort != 0;
                 if (registered)
-                    this.Settings.ListernerPort = listenerPort;
+                    this.Settings.ListenerPort = listenerPort;
                 IChannel channel = null;
                 int loop = 0;
                 // Alla prima prova effettua la regostrazione su una porta, poi verifica l'esito
@@ -584,18 +584,18 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 while (!registered && loop < 100)
                 {
                     loop++;
-                    this.Settings.ListernerPort++;
+                    this.Settings.ListenerPort++;
                     BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
                     serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
                     BinaryClientFormatterSinkProvider clientSinkProvider = new BinaryClientFormatterSinkProvider();
                     IDictionary iDictionary = new Hashtable();
-                    iDictionary["port"] = this.Settings.ListernerPort;
+                    iDictionary["port"] = this.Settings.ListenerPort;
                     // Solo il WebProfiler della stessa macchina invia i dati (localhost)
                     iDictionary["bindTo"] = IPAddress.Loopback.ToString();
 
                     try
                     {
-                        if (this.Settings.ListernerProtocol == "tcp")
+                        if (this.Settings.ListenerProtocol == "tcp")
                             channel = new TcpChannel(iDictionary, clientSinkProvider, serverSinkProvider);
                         else
                             channel = new HttpChannel(iDictionary, clientSinkProvider, serverSinkProvider);
@@ -611,11 +611,11 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                     RemotingConfiguration.ApplicationName = "ViewStateAnalyzer";
 
                     RemotingConfiguration.RegisterWellKnownServiceType(typeof(ViewStateComunicator), "Comunicator", WellKnownObjectMode.Singleton);
-                    listenerPort = this.Settings.ListernerPort;
+                    listenerPort = this.Settings.ListenerPort;
                 }
 
                 // Crea il ricevitore
-                this.comunicator = (ViewStateComunicator)Activator.GetObject(typeof(ViewStateComunicator), string.Format("{0}://localhost:{1}/ViewStateAnalyzer/Comunicator", this.Settings.ListernerProtocol, this.Settings.ListernerPort));
+                this.comunicator = (ViewStateComunicator)Activator.GetObject(typeof(ViewStateComunicator), string.Format("{0}://localhost:{1}/ViewStateAnalyzer/Comunicator", this.Settings.ListenerProtocol, this.Settings.ListenerPort));
 
                 this.comunicator.ViewStateReceived += new ViewStateReceivedEventHandler(Comunicator_ViewStateReceived);
                 this.comunicator.CacheReceived += new CacheReceivedEventHandler(this.cacheViewer.Comunicator_CacheReceived);
@@ -656,9 +656,9 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
             if (TargetFrameName != null) return;
 
             string header = this.VsaHeader;
-            UriBuilder uriBulder = new UriBuilder(URL.ToString());
+            UriBuilder uriBuilder = new UriBuilder(URL.ToString());
 
-            if (String.Compare(Path.GetExtension(uriBulder.Path), VsaExtension, true) == 0)
+            if (String.Compare(Path.GetExtension(uriBuilder.Path), VsaExtension, true) == 0)
             {
                 // risoluzione problema di ajax
                 // Non so ancora se eè ajax a fornire quellarray di 0 alla fine
@@ -707,7 +707,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         {
             get
             {
-                return string.Format("VSAID: {0}\r\n", this.Settings.ListernerPort);
+                return string.Format("VSAID: {0}\r\n", this.Settings.ListenerPort);
             }
         }
         #endregion

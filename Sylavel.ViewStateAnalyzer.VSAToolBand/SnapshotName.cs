@@ -16,7 +16,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 			InitializeComponent();
 		}
 
-		public string SnapshotNameChoosen {
+		public string SnapshotNameChosen {
 			get {return nameTextBox.Text;}
 		}
 

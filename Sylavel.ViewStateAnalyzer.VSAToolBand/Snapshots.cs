@@ -50,17 +50,17 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
             addedLabel.BackColor = Analyzer.GreenColor;
             deletedLabel.BackColor = Analyzer.RedColor;
 
-            RefreshSnapsnots();
+            RefreshSnapshots();
         }
 
         #region Private methods
 
         public void AddSnapshot(string name,ViewStateControl mainViewState) {
             snapshots.Add(new SnapshotItem(name,mainViewState));
-            RefreshSnapsnots();
+            RefreshSnapshots();
         }
 
-        private void RefreshSnapsnots()
+        private void RefreshSnapshots()
         {
             currentSnapshots.Text = String.Format("Current snapshots: {0}",snapshots.Count);
 
@@ -210,7 +210,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
             // that have been removed.
             item1 = null;
             item2 = null;
-            RefreshSnapsnots();
+            RefreshSnapshots();
         }
 
         private void compareButton_Click(object sender, EventArgs e)
@@ -228,7 +228,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 {
                     item1 = choose.FirstSnapshot;
                     item2 = choose.SecondSnapshot;
-                    RefreshSnapsnots();
+                    RefreshSnapshots();
                 }
             }
         }

@@ -225,12 +225,12 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler
 			// sono problemi di accesso alle reference se la classe va in timeout               
 			// e cerca di ricomilarsi.               
 			// Aggiungo come directory temporanea una sottodirectory della cartella di compilazione                
-			string tempDirtory =               
+			string tempDirectory =               
 				Path.Combine(HttpRuntime.CodegenDir, "VSA");           
-			if ((!Directory.Exists(tempDirtory))) {              
-				Directory.CreateDirectory(tempDirtory);           
+			if ((!Directory.Exists(tempDirectory))) {              
+				Directory.CreateDirectory(tempDirectory);           
 			}           
-			options.TempFiles = new TempFileCollection(tempDirtory, false);           
+			options.TempFiles = new TempFileCollection(tempDirectory, false);           
 			// La compilazione è in memoria           
 			options.GenerateInMemory = true;           
 			this.AddTypeReference(GetType().Assembly, options);           

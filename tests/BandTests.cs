@@ -61,7 +61,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			Site site = new Site();
 			using (AnalyzerToolBand band = NewBand(site)) {
 				Assert.False(site.Browser.Go("http://localhost/site/default.aspx.vsax", new byte[] { 65, 0 }));
-				Assert.Equal("VSAID: " + band.Settings.ListernerPort + "\r\n", site.Browser.Headers);
+				Assert.Equal("VSAID: " + band.Settings.ListenerPort + "\r\n", site.Browser.Headers);
 				Assert.Equal(new byte[] { 65 }, site.Browser.PostData);
 			}
 		}
@@ -132,7 +132,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				List<SnapshotItem> items = (List<SnapshotItem>)StandInTests.Field(snapshots, "snapshots");
 				typeof(Snapshots).GetField("item1", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(snapshots, items[0]);
 				typeof(Snapshots).GetField("item2", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(snapshots, items[1]);
-				typeof(Snapshots).GetMethod("RefreshSnapsnots", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(snapshots, null);
+				typeof(Snapshots).GetMethod("RefreshSnapshots", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(snapshots, null);
 				Panel tabPanel = (Panel)StandInTests.Field(snapshots, "mainPanel");
 
 				using (ComparerContainer container = new ComparerContainer(tabPanel)) {

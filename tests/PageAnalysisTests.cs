@@ -31,7 +31,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 			public int Open() {
 				form.Show();
 				second.Show();
-				return ((AnalyzerToolBand)Field(second, "band")).Settings.ListernerPort;
+				return ((AnalyzerToolBand)Field(second, "band")).Settings.ListenerPort;
 			}
 
 			// Pumps the band's messages until the Analyzes tab shows a tree; returns it as indented lines, grey ones marked.

@@ -82,7 +82,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				DateTime end = DateTime.Now.AddSeconds(20);
 				while (requests.Count < 2 && DateTime.Now < end)
 					Application.DoEvents();
-				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListernerPort + "  ", requests[1]);
+				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListenerPort + "  ", requests[1]);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace Sylavel.ViewStateAnalyzer.Tests {
 				DateTime end = DateTime.Now.AddSeconds(20);
 				while (requests.Count < 2 && DateTime.Now < end)
 					Application.DoEvents();
-				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListernerPort + " greeting True", requests[1]);
+				Assert.Equal("/Default.aspx.vsax " + band.Settings.ListenerPort + " greeting True", requests[1]);
 			}
 		}
 	}
