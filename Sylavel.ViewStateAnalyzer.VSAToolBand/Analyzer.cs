@@ -659,7 +659,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 			// nothing is parsed and null is returned.
 			if (vsControl.HtmlElement == null)
 			{
-				elem = (IHTMLElement) ToolBand.Document.createElement("div");
+				elem = ToolBand.Document.createElement("div");
 				if (vsControl.Html == null)
 					return null;
 
@@ -879,7 +879,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 		{
 			// Right-clicking selects the node under the mouse first, so the menu items act on that
 			// node rather than the previous selection.
-			TreeNode node = stateTreeView.GetNodeAt(stateTreeView.PointToClient(new Point(Control.MousePosition.X, Control.MousePosition.Y)));
+			TreeNode node = stateTreeView.GetNodeAt(stateTreeView.PointToClient(Control.MousePosition));
 			if (node != null)
 				stateTreeView.SelectedNode = node;
 

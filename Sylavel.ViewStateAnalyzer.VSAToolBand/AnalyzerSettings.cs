@@ -32,8 +32,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 
 		public AnalyzerSettings Clone()
 		{
-			AnalyzerSettings settings = (AnalyzerSettings) MemberwiseClone();
-			return settings;
+			return (AnalyzerSettings) MemberwiseClone();
 		}
 		#endregion Methods 
 		#region Events (1) 

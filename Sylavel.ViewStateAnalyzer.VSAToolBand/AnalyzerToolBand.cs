@@ -666,7 +666,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                 {
                     byte[] byteArray = (byte[])PostData;
                     // SEMBRA CHE IL CASINO SIA SOLO UN ELEMENTO
-                    if (byteArray.Length > 0 && byteArray[byteArray.Length - 1] == (byte)0)
+                    if (byteArray.Length > 0 && byteArray[byteArray.Length - 1] == 0)
                     {
                         byte[] newValue = new byte[byteArray.Length - 1];
                         Array.Copy(byteArray, newValue, newValue.Length);
@@ -726,7 +726,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 			rc.right = e.ClipRectangle.Right;
 			rc.bottom = e.ClipRectangle.Bottom;
 			rc.top = e.ClipRectangle.Top;
-			int hr = DrawThemeParentBackground( this.Handle, hdc, ref rc );
+			DrawThemeParentBackground( this.Handle, hdc, ref rc );
 			e.Graphics.ReleaseHdc( hdc );
             }
             else
@@ -753,8 +753,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         /// <param name="e"></param>
         private void ToolStripExpandButton_Click(object sender, System.EventArgs e)
         {
-            object control = this.tabControl.SelectedTab.Controls[0];
-            INavigable navigable = control as INavigable;
+            INavigable navigable = this.tabControl.SelectedTab.Controls[0] as INavigable;
             if (navigable != null)
             {
                 navigable.ExpandSelectedNode();
@@ -768,8 +767,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
         /// <param name="e"></param>
         private void ToolStripCollapseButton_Click(object sender, System.EventArgs e)
         {
-            object control = this.tabControl.SelectedTab.Controls[0];
-            INavigable navigable = control as INavigable;
+            INavigable navigable = this.tabControl.SelectedTab.Controls[0] as INavigable;
             if (navigable != null)
             {
                 navigable.CollapseSelectedNode();

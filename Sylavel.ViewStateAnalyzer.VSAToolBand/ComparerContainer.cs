@@ -25,12 +25,11 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 			// Sposto i controlli
 			while(originalPanel.Controls.Count > 0) {
 				// Prendo sempre il primo che si sposta in continuazione
-				int n=0;
 				// Index 0 each time, because removing it shifts the rest down; the controls keep
 				// their order.
-				Control c=originalPanel.Controls[n];
+				Control c=originalPanel.Controls[0];
 
-				originalPanel.Controls.RemoveAt(n);
+				originalPanel.Controls.RemoveAt(0);
 				this.mainPanel.Controls.Add(c);
 			}
 
@@ -117,8 +116,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 			// Ripristino i controlli
 			while(mainPanel.Controls.Count > 0) {
 				// Prendo sempre il primo che si sposta in continuazione
-				int n=0;
-				Control c=mainPanel.Controls[n];
+				Control c=mainPanel.Controls[0];
 
 				mainPanel.Controls.RemoveAt(0);
 				originalPanel.Controls.Add(c);

@@ -83,15 +83,14 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
 
 		private void AddDocumentViewState(IHTMLDocument2 document, int index)
 		{
-			string rawViewState = RawViewState.GetViewState((IHTMLDocument3) document) as string;
+			string rawViewState = RawViewState.GetViewState((IHTMLDocument3) document);
 			if (rawViewState != null)
 			{
 				try
 				{
 					ObjectStateFormatter formatter = new ObjectStateFormatter();
 					object obj = formatter.Deserialize(rawViewState);
-					string text = String.Format("Frame {0}", index + 1);
-					TreeNode root = new TreeNode(text, 7, 7);
+					TreeNode root = new TreeNode(String.Format("Frame {0}", index + 1), 7, 7);
 					decodedTreeView.Nodes.Add(root);
 					PopulateViewState(root, obj);
 				}

@@ -92,7 +92,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
             {
                 element = document.getElementById("__VIEWSTATE");
                 if (element != null)
-                    viewState = element != null ? element.getAttribute("value", 0) as string : null;
+                    viewState = element.getAttribute("value", 0) as string;
             }
             return viewState;
         }

@@ -179,7 +179,7 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand {
 				int n = Count + 1;
 				// With no counterpart the results are empty, so the recursion never reads the null
 				// compare.
-				DiffTreeNode child = PopulateNode(current, viewStateControl.VsControls[index], compare, (List<DiffResultSpan>) diffResults);
+				DiffTreeNode child = PopulateNode(current, viewStateControl.VsControls[index], compare, diffResults);
 				if (thisSpan != null) {
 				    if (isSource) {
 						child.SourceIndex = index;

@@ -167,17 +167,14 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                         {
                             indexes.Reverse();
                             
-                            int depth = 0;
                             foreach (int index in indexes) {
-                                int findIndex = index;
-
-                                if (findIndex >= 0) {
+                                if (index >= 0) {
                                     // When a level has fewer children than the recorded index, the
                                     // walk stops and nothing is selected on the other side.
-                                    if (parent == null && item.TreeView.Nodes.Count > findIndex) {
-                                        parent = item.TreeView.Nodes[findIndex];
-                                    } else if (parent.Nodes.Count > findIndex) {
-                                        parent = parent.Nodes[findIndex];
+                                    if (parent == null && item.TreeView.Nodes.Count > index) {
+                                        parent = item.TreeView.Nodes[index];
+                                    } else if (parent.Nodes.Count > index) {
+                                        parent = parent.Nodes[index];
                                     } else {
                                         parent = null;
                                         break;
@@ -187,8 +184,6 @@ namespace Sylavel.ViewStateAnalyzer.VSAToolBand
                                     // has no match, so the other tree keeps its current selection.
                                     return;
                                 }
-
-                                depth++;
                             }
 
                             if (parent != null) {

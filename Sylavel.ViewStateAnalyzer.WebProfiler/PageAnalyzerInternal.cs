@@ -122,9 +122,8 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 
 		private static ViewStateComunicator GetComunicator() {
 			// VsaID fills the port slot of the URL.
-			ViewStateComunicator comunicator = (ViewStateComunicator)Activator.GetObject(typeof(ViewStateComunicator),
+			return (ViewStateComunicator)Activator.GetObject(typeof(ViewStateComunicator),
 				string.Format("{0}://{1}:{2}/ViewStateAnalyzer/Comunicator", VSAnalyzerHandler.Settings.protocol, VSAnalyzerHandler.Settings.host, VSAnalyzerHandler.VsaID));
-			return comunicator;
 		}
 
 		private void SendCache(ViewStateComunicator comunicator) {
@@ -150,8 +149,7 @@ namespace Sylavel.ViewStateAnalyzer.WebProfiler {
 				System.Collections.Generic.List<CacheEntry> entries = new System.Collections.Generic.List<CacheEntry>();
 				IEnumerable caches = (IEnumerable)CacheInternal.GetType().GetField("_caches", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CacheInternal);
 				foreach ( object cache in caches ) {
-					System.Collections.Generic.List<CacheEntry> list = GetSingleCache(cache);
-					entries.AddRange(list);
+					entries.AddRange(GetSingleCache(cache));
 				}
 				return entries;
 			} else {
